@@ -73,6 +73,21 @@ namespace SemiconductorDeviceControl
                         throw new Exception("Semiconductor Device Control Add-On for InstrumentStudio is not licensed. Please activate using the NI License Manager");
                 }
 
+                Load(config);
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+        }
+
+        /// <summary>
+        /// Everything after the licence check: the config parse and every layer, in the order above.
+        /// </summary>
+        internal void Load(string config)
+        {
+            try
+            {
                 DCMConfiguratoinParser parser = new DCMConfiguratoinParser();
 
                 DCMConfiguratoinParser.ActiveConfigDetails configDetails = parser.ParseJSONToDCMObject(config);

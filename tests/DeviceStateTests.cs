@@ -84,7 +84,7 @@ namespace SemiDeviceControl.Tests
             session.WriteMultipleFieldsByName_Cache(new[] { "CTRL_EN", "CTRL_MODE" }, new ulong[] { 0, 7 });
             Assert.Equal(new ulong[] { 0, 7 }, session.ReadMultipleFieldsByName_Cache(new[] { "CTRL_EN", "CTRL_MODE" }));
 
-            Assert.Throws<Exception>(() => session.WriteMultipleRegistersByName_Cache(new[] { "CTRL", "STATUS" }, new ulong[] { 1 }));
+            Assert.Throws<Exception>(() => session.WriteMultipleRegistersByName_Cache(new[] { "CTRL" }, new ulong[] { 1, 2 }));
         }
 
         [Fact]

@@ -10,19 +10,18 @@ namespace Instruments
     {
         private readonly Dictionary<Tuple<string, ulong>, ulong> registers = new Dictionary<Tuple<string, ulong>, ulong>();
         private readonly Dictionary<string, string> pins = new Dictionary<string, string>();
+        private readonly string resourceName;
         private string sessionID;
 
-        public Instrument(string resourceName)
+        public Instrument(string instrumentResourceName)
         {
-            ResourceName = resourceName;
+            resourceName = instrumentResourceName;
         }
-
-        public string ResourceName { get; private set; }
 
         // Opens a session and gives its new ID
         public string Open()
         {
-            sessionID = ResourceName + "::" + Guid.NewGuid().ToString("N");
+            sessionID = resourceName + "::" + Guid.NewGuid().ToString("N");
             return sessionID;
         }
 
@@ -62,7 +61,7 @@ namespace Instruments
         {
             if (sessionID == null)
             {
-                throw new InvalidOperationException("Instrument '" + ResourceName + "' has no open session");
+                throw new InvalidOperationException("Instrument '" + resourceName + "' has no open session");
             }
         }
     }

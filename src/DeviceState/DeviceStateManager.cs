@@ -157,13 +157,13 @@ namespace DeviceState
         //Writes the cached value of every dirty register to the device
         public Result<ulong[]> WriteDirtyToDevice()
         {
-            return Run(() => registers.Values.Where(r => r.Dirty).ToList().Select(r => WriteToDevice(r, r.CachedValue)).ToArray());
+            return Run(() => registers.Values.Where(r => r.Dirty).Select(r => WriteToDevice(r, r.CachedValue)).ToArray());
         }
 
         //Takes every dirty register's cached value back to the value last known on the device
         public Result<ulong[]> FlushDirty()
         {
-            return Run(() => registers.Values.Where(r => r.Dirty).ToList().Select(r =>
+            return Run(() => registers.Values.Where(r => r.Dirty).Select(r =>
             {
                 r.CachedValue = r.DeviceValue;
                 r.Dirty = false;

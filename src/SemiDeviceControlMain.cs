@@ -19,10 +19,11 @@ namespace SemiconductorDeviceControl
         /// </summary>
         public SemiDeviceControlSession CreateSemiDeviceControlSession(string config_file_path)
         {
-            // Every call adds the resolve handler again, so the handler is attached once per
-            // session created and is never removed.
+            // The resolve handler is taken off before it is added, so it stays attached once
+            // however many sessions are created.
             try
             {
+                AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
                 AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
                 // The whole config file is read into memory here; a missing or unreadable file
                 // fails before any session state exists.

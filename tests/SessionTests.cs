@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
 using SemiconductorDeviceControl;
 using Xunit;
 
@@ -15,6 +17,11 @@ namespace SemiDeviceControl.Tests
 
             Exception e = Assert.Throws<Exception>(() => new SemiDeviceControlMain().CreateSemiDeviceControlSession(configPath));
             Assert.Contains("is not licensed", e.Message);
+
+            // A second session leaves the assembly resolve handler attached once
+            Assert.Throws<Exception>(() => new SemiDeviceControlMain().CreateSemiDeviceControlSession(configPath));
+            Delegate resolve = (Delegate)typeof(AssemblyLoadContext).GetField("AssemblyResolve", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Single(resolve.GetInvocationList(), d => d.Method.DeclaringType == typeof(SemiDeviceControlMain));
         }
 
         [Fact]

@@ -9,7 +9,6 @@ using ControlMonitorLibrary;
 using Utilities.DCMLog;
 using System.Runtime.Serialization;
 using NationalInstruments.LicenseManagement.Sdk;
-using FormatString = System.String;
 using ScriptUtility;
 
 namespace SemiconductorDeviceControl
@@ -765,7 +764,7 @@ namespace SemiconductorDeviceControl
             }
             if (executionResult.errorCode != 0)
             {
-                throw new Exception(FormatString.Format("\nErrorCode: {0}\nErrorDescription: {1}",
+                throw new Exception(String.Format("\nErrorCode: {0}\nErrorDescription: {1}",
                     executionResult.errorCode, executionResult.errorMessage));
             }
             return;
@@ -779,7 +778,7 @@ namespace SemiconductorDeviceControl
             }
             if (executionResult.errorCode != 0)
             {
-                throw new Exception(FormatString.Format("\nErrorCode: {0}\nErrorDescription: {1}",
+                throw new Exception(String.Format("\nErrorCode: {0}\nErrorDescription: {1}",
                     executionResult.errorCode, executionResult.errorMessage));
             }
             return;
@@ -809,7 +808,7 @@ namespace SemiconductorDeviceControl
             }
             if (executionResult.ErrorCode != 0)
             {
-                throw new Exception(FormatString.Format("\nErrorCode: {0}\nErrorDescription: {1}",
+                throw new Exception(String.Format("\nErrorCode: {0}\nErrorDescription: {1}",
                     executionResult.ErrorCode, executionResult.ErrorMessage));
             }
             return;
